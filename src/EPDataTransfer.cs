@@ -104,6 +104,29 @@ namespace EPControl
 
 		private clsPropertyDesc[] propDescs    = new clsPropertyDesc[PropertyCount];
 
+		/// <summary>
+		/// Static setup, once before the first instance: the tables, the UI texts and the type lists.
+		/// </summary>
+		static EPDataTransfer()
+		{
+			TYPENAME    = "DataTransfer";
+			sDesc       = "Moves data from a database query or a text file into a data table, directly or by LAN, FTP or email.";
+			DefImg      = new Bitmap(16, 16);
+			EventNames  = new string[eventCount];
+			EventDescs  = new string[eventCount];
+			objMethods  = new clsMethod[MethodCount];
+			PROPNames   = new string[PropertyCount];
+			PROPDescs   = new string[PropertyCount];
+			initMethodEventNames();
+			initPropertyNames();
+			InitUIRes();
+			dsList = new DataSourceTypeList();
+			dsList.AddType(clsAppGlobals.objUIText.GetText(objMsg, 0), typeof(DTSQuery));
+			dsList.AddType(clsAppGlobals.objUIText.GetText(objMsg, 1), typeof(DTSTextFile));
+			ddList = new DataDestinationTypeList();
+			ddList.AddType("DataTable", typeof(DTDest));
+		}
+
 		/**
 		 * default constructor
 		 */
@@ -631,11 +654,8 @@ namespace EPControl
 								ret.objProperty.setProperty(dtMethod);
 								ret.bReadOnly = false;
 							}
-							else
-							{
-								PropDTMethodDesc type = ret as PropDTMethodDesc;
-								type.dtType = dtType;
-							}
+							PropDTMethodDesc type = ret as PropDTMethodDesc;
+							type.dtType = dtType;
 						}
 					}
 					else if (index == ID_DataDest)
