@@ -386,7 +386,7 @@ namespace EPControl
 			this.btLanFolder.Location = new System.Drawing.Point(363, 49);
 			this.btLanFolder.Name = "btLanFolder";
 			this.btLanFolder.TabIndex = 8;
-			this.btLanFolder.Tag = "7";
+			this.btLanFolder.Tag = "17";
 			this.btLanFolder.Text = "Select";
 			this.btLanFolder.Click += new System.EventHandler(this.btLanFolder_Click);
 			// 

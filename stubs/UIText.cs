@@ -110,7 +110,6 @@ namespace EPControl
 			txtUI = texts.ToArray();
 			EventHandler handler = (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), frm, "SetUIText");
 			TextsChanged += handler;
-			frm.Disposed += delegate { TextsChanged -= handler; };
 			handler(this, EventArgs.Empty);
 		}
 
