@@ -39,6 +39,10 @@ namespace EPControl
 		{
 			fields.Add(fld);
 		}
+		public override string ToString()
+		{
+			return string.Join(", ", fields.ConvertAll(f => f.Value == null ? f.Name : f.Name + "=" + f.Value));
+		}
 	}
 
 	public class TableIndex
