@@ -235,17 +235,12 @@ namespace EPControl
 		}
 
 		/// <summary>
-		/// Logs the error in easyplay.log, in the Windows folder or, where there is none, the
-		/// user's application data folder, and shows it unless bSilent.
+		/// Logs the error through the host's report, which writes easyplay.log, and shows it
+		/// unless bSilent.
 		/// </summary>
 		internal static void ReportError(Exception ex, bool bSilent)
 		{
-			string sFolder = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
-			if (sFolder.Length == 0)
-			{
-				sFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-			}
-			File.AppendAllText(Path.Combine(sFolder, "easyplay.log"), DateTime.Now + " EPDataTransfer: " + ex.Message + Environment.NewLine);
+			clsAppGlobals.NotifyException("EPDataTransfer", ex);
 			if (!bSilent)
 			{
 				clsAppGlobals.MsgBox(null, ex.Message, "EPDataTransfer", MessageBoxButtons.OK, MessageBoxIcon.Error);
