@@ -901,9 +901,12 @@ namespace EPControl
 
 		public string DistributionFiles()
 		{
-			// Comma-separated file names with no spaces.
-			string sDFiles = "UtilFTP.dll,UtilPOP.dll,CSFTPL32.DLL," 
-				+ "CSMSGL32.DLL,CSMTPL32.DLL,CSPOPL32.DLL";
+			// Comma-separated file names with no spaces, as the build lists them.
+			string sDFiles;
+			using (StreamReader sr = new StreamReader(GetType().Assembly.GetManifestResourceStream("DistributionFiles")))
+			{
+				sDFiles = sr.ReadToEnd().Trim();
+			}
 			return sDFiles;
 		}
 	}

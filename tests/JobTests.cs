@@ -266,4 +266,14 @@ public class JobTests
 		Modal.Done();
 		Assert.Equal("EPDataTransfer", caption);
 	}
+
+	[Fact]
+	public void Job15_DistributionFilesLieBesideTheComponent()
+	{
+		string dir = AppDomain.CurrentDomain.BaseDirectory;
+		string[] files = new EPDataTransfer().DistributionFiles().Split(',');
+		Assert.Contains("MailKit.dll", files);
+		Assert.DoesNotContain("EPHost.dll", files);
+		Assert.All(files, f => Assert.True(File.Exists(Path.Combine(dir, f)), f));
+	}
 }
