@@ -311,10 +311,19 @@ class DesignWindow : Form
 	}
 
 	/// <summary>
-	/// The component's own text sets, in the host's text editor.
+	/// The component's own text sets, then its dialogs' sets (GetAllUI), in the host's text editor.
 	/// </summary>
 	private void EditTexts()
 	{
-		clsAppGlobals.objUIText.CreateUIMenu(perf.GetUITexts(), this).Show(this, new Point(576, 384));
+		List<IUIText> sets = new List<IUIText>(perf.GetUITexts());
+		using (dlgSelectDataSource dlgSource = new dlgSelectDataSource())
+		using (dlgPropDTDest dlgDest = new dlgPropDTDest())
+		using (dlgPropDTMethod dlgMethod = new dlgPropDTMethod())
+		{
+			sets.AddRange(dlgSource.GetAllUI());
+			sets.AddRange(dlgDest.GetAllUI());
+			sets.AddRange(dlgMethod.GetAllUI());
+		}
+		clsAppGlobals.objUIText.CreateUIMenu(sets.ToArray(), this).Show(this, new Point(576, 384));
 	}
 }
