@@ -850,7 +850,11 @@ namespace EPControl
 							DataTable dt = dts.DataSource;
 							if (dt != null)
 							{
-								dds.ReceiveData(dt, bSilent);
+								if (!dds.ReceiveData(dt, bSilent))
+								{
+									// rows not written: keep the stored timestamp
+									dts.Timestamp = cd.dt;
+								}
 							}
 							// With Both, Finish fires whenever Start did, even if the source
 							// returned no table.
@@ -872,10 +876,15 @@ namespace EPControl
 								// Finish fires only when SendFile reports success.
 								eFinish.epHandler(this, new EventArgs());
 							}
+							else
+							{
+								// rows not sent: keep the stored timestamp
+								dts.Timestamp = cd.dt;
+							}
 						}
 					}
-					// Runs after both branches, including when the destination was not ready or
-					// sending failed.
+					// Runs after both branches. Where the destination was not ready or the rows
+					// were not delivered, the stored timestamp is saved unchanged.
 					cd.dt = dts.Timestamp;
 					cd.SaveSettings();
 					dts.ClearData();
