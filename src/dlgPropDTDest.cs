@@ -346,6 +346,8 @@ namespace EPControl
 			{
 				// update table name
 				dest.TableName = dlg.sTable;
+				// mappings to the old table's fields no longer hold
+				this.fields = new EPField[fields.Length];
 				// update table
 				loadTable();
 			}
