@@ -805,6 +805,7 @@ namespace EPControl
 			catch {}
 			if (clsAppGlobals.ShowModule(objDlg,this) == DialogResult.OK) 
 				txtLanFolder.Text = objDlg.SelectedPath;
+			objDlg.Dispose();
 		
 		}
 
@@ -815,6 +816,7 @@ namespace EPControl
 			catch {}
 			if (clsAppGlobals.ShowModule(objDlg,this) == DialogResult.OK) 
 				txtWKFolder.Text = objDlg.SelectedPath;
+			objDlg.Dispose();
 
 		}
 	}
