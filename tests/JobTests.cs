@@ -90,6 +90,12 @@ public class JobTests
 		Assert.True(dest.fields[0].Indexed);
 		Assert.False(dest.fields[1].Indexed);
 		Assert.True(dest.IsReady);
+
+		Modal.Answer(Modal.Pick("DataTable"), Modal.Settings<DTDest>(d => { }),
+			f => { Modal.Click(f, "btTable"); Modal.Click(f, "btOK"); f.Close(); },
+			Modal.Pick("other"), f => f.Close());
+		Assert.False(perf[C.Destination].EditValue(null));
+		Modal.Done();
 	}
 
 	[Fact]
@@ -178,6 +184,14 @@ public class JobTests
 		Assert.Contains("fired: Finish", C.Run(perf, Path.Combine(dir, "s.ept")));
 		Assert.Equal(2, Directory.GetFiles(work).Length);
 		Assert.Single(Directory.GetFiles(lan));
+
+		ClientDate cd = (ClientDate)perf[C.Timestamp].objProperty.getCoreValue();
+		cd.LoadSettings();
+		DateTime last = cd.dt;
+		perf.setProperty(C.Method, null, Lan(Path.Combine(dir, "gone"), work));
+		Assert.DoesNotContain("fired: Finish", C.Run(perf, Path.Combine(dir, "s.ept")));
+		cd.LoadSettings();
+		Assert.Equal(last, cd.dt);
 	}
 
 	[Fact]
@@ -259,6 +273,9 @@ public class JobTests
 		Assert.Contains("fired: Finish", C.Run(perf, Path.Combine(dir, "p.ept")));
 		Assert.True(new FileInfo(log).Length > size);
 		Assert.False(File.Exists(missing));
+		ClientDate cd = (ClientDate)perf[C.Timestamp].objProperty.getCoreValue();
+		cd.LoadSettings();
+		Assert.Equal(DateTime.MinValue, cd.dt);
 
 		string caption = null;
 		Modal.Answer(f => { caption = f.Text; f.Close(); });
