@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Data;
-using System.Data.OleDb;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Runtime.Serialization;

@@ -1,5 +1,4 @@
 using System;
-using System.Data.OleDb;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
