@@ -243,7 +243,7 @@ namespace EPControl
 
 		public void setDefault()
 		{
-			string sName = ((Iepid)this).InstanceName;
+			string sName = this.InstanceName;
 			propDescs[ID_Name].objProperty.setProperty(sName);
 		}
 
@@ -258,7 +258,7 @@ namespace EPControl
 				bool bReload = false;
 				for (int i=1; i<PropertyCount; i++)
 				{
-					((IProperties)this).OnPropertyChange(i, null, ref bReload);
+					this.OnPropertyChange(i, null, ref bReload);
 				}
 			}
 			catch {}
@@ -367,7 +367,7 @@ namespace EPControl
 						clsPerformerProp prop = objAction.methodParams[0].getValue() as clsPerformerProp;
 						if (prop != null && propObj != null )
 						{
-							((IProperties)this).setProperty(prop.PropertyID, prop.AdditionalID, objAction.methodParams[1].getCoreValue(prop.AdditionalID));
+							this.setProperty(prop.PropertyID, prop.AdditionalID, objAction.methodParams[1].getCoreValue(prop.AdditionalID));
 						}
 						break;
 					}
@@ -407,7 +407,7 @@ namespace EPControl
 							clsPerformerActions actions = objAction.methodParams[1].getCoreValue() as clsPerformerActions;
 							if (actions != null)
 							{
-								IEvent ev = ((IPerformer)this).getEventByID(evID.EventID);
+								IEvent ev = this.getEventByID(evID.EventID);
 								if (ev != null && clsAppGlobals.OnLoadEventHandler != null)
 								{
 									// The loader takes the negation of bIsTask as its first
@@ -490,7 +490,7 @@ namespace EPControl
 		
 		public string StaticCategory
 		{
-			get{ return clsAppGlobals.objUIText.GetText(ep.objCtrlTypes, (ushort)5);}
+			get{ return clsAppGlobals.objUIText.GetText(ep.objCtrlTypes, 5);}
 		}
 
 		public string StaticParentCategory
@@ -724,14 +724,14 @@ namespace EPControl
 					// for those news get set through the objProperty, it calls clsPropertyBase behavior.
 					// need call OnPropertyChange to notify the changing
 					bool bReload = false;
-					((IProperties)this).OnPropertyChange(index, oValue, ref bReload);
+					this.OnPropertyChange(index, oValue, ref bReload);
 				}
 			}
 		}
 
 		public object getProperty(int index, object key)
 		{
-			clsPropertyDesc objDesc = ((IProperties)this)[index];
+			clsPropertyDesc objDesc = this[index];
 			if (objDesc != null)
 			{
 				if (objDesc.objProperty.IsMultipleValued())

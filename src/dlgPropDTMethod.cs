@@ -58,7 +58,7 @@ namespace EPControl
 		public TransMethod objMethod;
 		public bool IsSender = true;
 		private string[] txtUI = null;
-		private clsUIMessages objMsg = new clsUIMessages((ushort)5,(ushort)0,"System",(ushort)5070,"Data transfer method");	
+		private clsUIMessages objMsg = new clsUIMessages(5,0,"System",5070,"Data transfer method");	
 
 		public dlgPropDTMethod()
 		{
@@ -66,11 +66,11 @@ namespace EPControl
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
-			objMsg.SetDefault((ushort)0,"Data sending method");
-			objMsg.SetDefault((ushort)1,"Data receiving method");
-			objMsg.SetDefault((ushort)2,"FTP password does not match");
-			objMsg.SetDefault((ushort)3,"POP password does not match");
-			objMsg.SetDefault((ushort)4,"Password may only contain a-z, A-Z, and 0-9");
+			objMsg.SetDefault(0,"Data sending method");
+			objMsg.SetDefault(1,"Data receiving method");
+			objMsg.SetDefault(2,"FTP password does not match");
+			objMsg.SetDefault(3,"POP password does not match");
+			objMsg.SetDefault(4,"Password may only contain a-z, A-Z, and 0-9");
 			clsAppGlobals.objUIText.SetupMultiUI(this, ref txtUI);
 		}
 
@@ -590,8 +590,8 @@ namespace EPControl
 			txtFrom.Text = objMethod.smtp.From;
 			txtTo.Text = objMethod.smtp.To;
 			showGrp();
-			if (IsSender) label1.Text = clsAppGlobals.objUIText.GetText(objMsg,(ushort)0);
-			else label1.Text = clsAppGlobals.objUIText.GetText(objMsg,(ushort)1);
+			if (IsSender) label1.Text = clsAppGlobals.objUIText.GetText(objMsg,0);
+			else label1.Text = clsAppGlobals.objUIText.GetText(objMsg,1);
 		}
 
 		/// <summary>
@@ -614,7 +614,7 @@ namespace EPControl
 			{
 				if ((objMethod.method == enumDTMethod.basEmail) && (!IsSender))
 				{
-					clsAppGlobals.MsgBox(this,clsAppGlobals.objUIText.GetText(objMsg,(ushort)3),this.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);
+					clsAppGlobals.MsgBox(this,clsAppGlobals.objUIText.GetText(objMsg,3),this.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);
 					bSave = false;
 				}
 			}
@@ -628,7 +628,7 @@ namespace EPControl
 				{
 					if ((objMethod.method == enumDTMethod.basEmail) && (!IsSender))
 					{
-						clsAppGlobals.MsgBox(this,clsAppGlobals.objUIText.GetText(objMsg,(ushort)4),this.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);
+						clsAppGlobals.MsgBox(this,clsAppGlobals.objUIText.GetText(objMsg,4),this.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);
 						bSave = false;
 					}
 				}
@@ -641,7 +641,7 @@ namespace EPControl
 			{
 				if (objMethod.method == enumDTMethod.basFTP)
 				{
-					clsAppGlobals.MsgBox(this,clsAppGlobals.objUIText.GetText(objMsg,(ushort)2),this.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);
+					clsAppGlobals.MsgBox(this,clsAppGlobals.objUIText.GetText(objMsg,2),this.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);
 					bSave = false;
 				}
 			}
@@ -652,7 +652,7 @@ namespace EPControl
 				{
 					if (objMethod.method == enumDTMethod.basFTP)
 					{
-						clsAppGlobals.MsgBox(this,clsAppGlobals.objUIText.GetText(objMsg,(ushort)4),this.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);
+						clsAppGlobals.MsgBox(this,clsAppGlobals.objUIText.GetText(objMsg,4),this.Text,MessageBoxButtons.OK,MessageBoxIcon.Error);
 						bSave = false;
 					}
 				}
@@ -735,11 +735,11 @@ namespace EPControl
 		{
 			// Returns early once the form is disposed, because its controls can no longer be set.
 			if (this.IsDisposed) return;
-			this.Text = clsAppGlobals.objUIText.GetText(this,(ushort)0);
-			btOK.Text = clsAppGlobals.objUIText.GetText(ep.objUIForms,(ushort)2);
-			btCancel.Text = clsAppGlobals.objUIText.GetText(ep.objUIForms,(ushort)3);
-			if (IsSender) label1.Text = clsAppGlobals.objUIText.GetText(objMsg,(ushort)0);
-			else  label1.Text = clsAppGlobals.objUIText.GetText(objMsg,(ushort)1);
+			this.Text = clsAppGlobals.objUIText.GetText(this,0);
+			btOK.Text = clsAppGlobals.objUIText.GetText(ep.objUIForms,2);
+			btCancel.Text = clsAppGlobals.objUIText.GetText(ep.objUIForms,3);
+			if (IsSender) label1.Text = clsAppGlobals.objUIText.GetText(objMsg,0);
+			else  label1.Text = clsAppGlobals.objUIText.GetText(objMsg,1);
 			clsAppGlobals.objUIText.SetUIText(this);
 		}
 
@@ -781,7 +781,7 @@ namespace EPControl
 		public ushort TextID(ushort index)
 		{
 			// CategoryID is 0, so index 3 gives 0 + 3 + 5050 = 5053.
-			return (ushort)(((IUIText)this).CategoryID + index + ((IUIText)this).SubsetID);
+			return (ushort)(this.CategoryID + index + this.SubsetID);
 		}
 		#endregion
 

@@ -280,7 +280,7 @@ namespace EPControl
 		{
 			// The ID is the category plus the subset plus the index. For index 3 that is 39 + 2000
 			// + 3 = 2042.
-			return (ushort)(((IUIText)this).CategoryID+index+((IUIText)this).SubsetID);
+			return (ushort)(this.CategoryID+index+this.SubsetID);
 		}
 		#endregion
 	}
