@@ -165,8 +165,7 @@ namespace EPControl
 
 			objMethods[IDM_SetParm]              = new clsMethod("SetParameter", "Set value for the query parameter.", IDM_SetParm, 2);
 			objMethods[IDM_SetParm].setParamDesc(0, "Parameter", "The parameter to set");
-			PropFieldDesc propFldDesc         = new PropFieldDesc();
-			objMethods[IDM_SetParm].setParameterType(0, propFldDesc);
+			objMethods[IDM_SetParm].setParameterType(0, new PropFieldDesc());
 			objMethods[IDM_SetParm].setParamDesc(1, "Value", "The value to be set to the parameter");
 			objMethods[IDM_SetParm].setParameterType(1, new clsPropertyDesc() );
 
@@ -813,9 +812,8 @@ namespace EPControl
 
 		public IUIText[] GetUITexts()
 		{
-			IUIText[] ret = new IUIText[] {objUIType, objUIProperty, objUIPropertyDesc, objUIEvent, 
+			return new IUIText[] {objUIType, objUIProperty, objUIPropertyDesc, objUIEvent, 
 											objUIEventDesc, objUIMethod, objUIMethodDesc, objMsg};
-			return ret;
 		}
 
 		#endregion UI Message Management
@@ -910,12 +908,10 @@ namespace EPControl
 		public string DistributionFiles()
 		{
 			// Comma-separated file names with no spaces, as the build lists them.
-			string sDFiles;
 			using (StreamReader sr = new StreamReader(GetType().Assembly.GetManifestResourceStream("DistributionFiles")))
 			{
-				sDFiles = sr.ReadToEnd().Trim();
+				return sr.ReadToEnd().Trim();
 			}
-			return sDFiles;
 		}
 	}
 }

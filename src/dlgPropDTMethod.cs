@@ -727,8 +727,7 @@ namespace EPControl
 
 		public IUIText[] GetAllUI() 
 		{
-			IUIText[] objs = {this,objMsg};
-			return objs;
+			return new IUIText[] {this,objMsg};
 		}
 
 		public void SetUIText(object sender,System.EventArgs e) 

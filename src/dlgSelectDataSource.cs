@@ -208,8 +208,7 @@ namespace EPControl
 
 		public IUIText[] GetAllUI()
 		{
-			IUIText[] ret = new IUIText[] {this};
-			return ret;
+			return new IUIText[] {this};
 		}
 
 		public void SetUIText(object sender, EventArgs e)
@@ -272,8 +271,7 @@ namespace EPControl
 
 		public string DefaultText(ushort index)
 		{
-			string ret = txtUI[index];
-			return ret;
+			return txtUI[index];
 		}
 
 		public ushort TextID(ushort index)
