@@ -652,8 +652,8 @@ namespace EPControl
 								ret.objProperty.setProperty(dtMethod);
 								ret.bReadOnly = false;
 							}
-							PropDTMethodDesc type = ret as PropDTMethodDesc;
-							type.dtType = dtType;
+							PropDTMethodDesc methodDesc = ret as PropDTMethodDesc;
+							methodDesc.dtType = dtType;
 						}
 					}
 					else if (index == ID_DataDest)

@@ -20,7 +20,7 @@ namespace EPControl
 		private System.Windows.Forms.Button btCancel;
 		private System.Windows.Forms.Button btOK;
 		private System.Windows.Forms.Label lblTable;
-		private System.Windows.Forms.ComboBox cbx2;
+		private System.Windows.Forms.ComboBox cbxDestField;
 		/// <summary> 
 		/// Required designer variable.
 		/// </summary>
@@ -53,13 +53,13 @@ namespace EPControl
 			clsAppGlobals.objUIText.SetupMultiUI(this, ref txtUI);
 
 			// data set with grid
-			cbx2 = new ComboBox();
+			cbxDestField = new ComboBox();
 			// The combo is a child of the grid, so cell bounds can be used directly as its
 			// position. Scrolling hides it because those bounds go stale.
-			cbx2.Parent = dataGrid1;
-			cbx2.Visible = false;
-			cbx2.Left = 0;
-			cbx2.SelectedIndexChanged += new EventHandler(cbx2_SelectedIndexChanged);
+			cbxDestField.Parent = dataGrid1;
+			cbxDestField.Visible = false;
+			cbxDestField.Left = 0;
+			cbxDestField.SelectedIndexChanged += new EventHandler(cbxDestField_SelectedIndexChanged);
 			//--- user code
 		}
 
@@ -182,8 +182,8 @@ namespace EPControl
 		#endregion
 		/// <summary>
 		/// Fields parallels the FieldMaps rows: entry i is the destination for source field i and
-		/// is null while unmapped. bLoading keeps cbx2 changes from writing into fields during the
-		/// load.
+		/// is null while unmapped. bLoading keeps cbxDestField changes from writing into fields
+		/// during the load.
 		/// </summary>
 		public void LoadData(FieldList srcFields, DatabaseSchema schema0, DTDest dest0)
 		{
@@ -286,8 +286,8 @@ namespace EPControl
 			this.bLoading = true;
 			// update table
 			lblTable.Text = dest.TableName;
-			cbx2.Items.Clear();
-			cbx2.Visible = false;
+			cbxDestField.Items.Clear();
+			cbxDestField.Visible = false;
 			table = schema.FindTable(dest.TableName);
 			if (table!=null)
 			{
@@ -296,7 +296,7 @@ namespace EPControl
 				{
 					// Items are the EPField objects themselves, displayed through ToString and
 					// cast back when selected.
-					cbx2.Items.Add(table.fields[i]);
+					cbxDestField.Items.Add(table.fields[i]);
 				}
 				// keep field mapping same as before
 				for(int i=0; i<ds.Tables[0].Rows.Count; i++)
@@ -353,9 +353,9 @@ namespace EPControl
 			}
 		}
 
-		private void cbx2_SelectedIndexChanged(object sender, System.EventArgs e)
+		private void cbxDestField_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			int nIndex = cbx2.SelectedIndex;
+			int nIndex = cbxDestField.SelectedIndex;
 			// Setting SelectedIndex to -1 when the current cell changes also raises this event,
 			// and the early return skips it.
 			if (nIndex < 0)
@@ -371,17 +371,17 @@ namespace EPControl
 			int nRow = dataGrid1.CurrentCell.RowNumber;
 			if (nRow < ds.Tables[0].Rows.Count)
 			{
-				fields[nRow] = cbx2.Items[nIndex] as EPField;
+				fields[nRow] = cbxDestField.Items[nIndex] as EPField;
 					// update data set
 					ds.Tables[0].Rows[dataGrid1.CurrentRowIndex].BeginEdit();
-					ds.Tables[0].Rows[dataGrid1.CurrentRowIndex][1] = cbx2.Items[nIndex].ToString();
+					ds.Tables[0].Rows[dataGrid1.CurrentRowIndex][1] = cbxDestField.Items[nIndex].ToString();
 					ds.Tables[0].Rows[dataGrid1.CurrentRowIndex].EndEdit();
 			}
 		}
 
 		private void dataGrid1_CurrentCellChanged(object sender, System.EventArgs e)
 		{
-			cbx2.Visible = false;
+			cbxDestField.Visible = false;
 			// check for changed field
 			if (dataGrid1.CurrentCell.RowNumber < 0)
 			{
@@ -390,14 +390,14 @@ namespace EPControl
 			if (dataGrid1.CurrentCell.ColumnNumber == 1)
 			{
 				Rectangle aRect = dataGrid1.GetCurrentCellBounds();
-				cbx2.SetBounds(aRect.Left, aRect.Top, aRect.Width, aRect.Height);
-				cbx2.SelectedIndex = -1;
+				cbxDestField.SetBounds(aRect.Left, aRect.Top, aRect.Width, aRect.Height);
+				cbxDestField.SelectedIndex = -1;
 				if (dataGrid1.CurrentCell.RowNumber < ds.Tables[0].Rows.Count)
 				{
-					cbx2.Text = ds.Tables[0].Rows[dataGrid1.CurrentCell.RowNumber][dataGrid1.CurrentCell.ColumnNumber].ToString();
+					cbxDestField.Text = ds.Tables[0].Rows[dataGrid1.CurrentCell.RowNumber][dataGrid1.CurrentCell.ColumnNumber].ToString();
 				}
-				cbx2.Visible = true;
-				cbx2.BringToFront();
+				cbxDestField.Visible = true;
+				cbxDestField.BringToFront();
 			}
 		}
 		#region Implementation of IUIText
@@ -579,7 +579,7 @@ namespace EPControl
 
 		private void dataGrid1_Scroll(object sender, System.EventArgs e)
 		{
-			cbx2.Visible = false;
+			cbxDestField.Visible = false;
 		}
 	}
 }

@@ -623,8 +623,8 @@ namespace EPControl
 				// Removing every character outside a-z, A-Z and 0-9 shortens the text if any was
 				// present. For example, "ab#1" becomes "ab1", 3 characters against 4. An empty
 				// password passes.
-				string strParas = Regex.Replace(txtPOPPass.Text,"[^a-zA-Z0-9]","");
-				if (strParas.Length != txtPOPPass.Text.Length)
+				string strAlphaNum = Regex.Replace(txtPOPPass.Text,"[^a-zA-Z0-9]","");
+				if (strAlphaNum.Length != txtPOPPass.Text.Length)
 				{
 					if ((objMethod.method == enumDTMethod.basEmail) && (!IsSender))
 					{
@@ -647,8 +647,8 @@ namespace EPControl
 			}
 			else
 			{
-				string strParas = Regex.Replace(txtFTPPass.Text,"[^a-zA-Z0-9]","");
-				if (strParas.Length != txtFTPPass.Text.Length)
+				string strAlphaNum = Regex.Replace(txtFTPPass.Text,"[^a-zA-Z0-9]","");
+				if (strAlphaNum.Length != txtFTPPass.Text.Length)
 				{
 					if (objMethod.method == enumDTMethod.basFTP)
 					{
